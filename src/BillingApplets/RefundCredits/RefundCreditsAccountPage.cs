@@ -1,0 +1,11 @@
+using System;
+
+namespace Welririx.Billing
+{
+    public partial class RefundCreditsAccount : Welririx.UI.Web.Controls.Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+        }
+    }
+}
