@@ -432,7 +432,7 @@ namespace Welririx.Billing
             DataTable creditsTable = new DataTable();
             DataTable overpaymentsTable = new DataTable();
             DataTable depositChargeTable = new DataTable();
-            string conditionFilter = string.Format(" BillingFamily = {0} OR BillingFamily = {1} ", Converter.CastToString(Converter.CastToInt(BillingFamily.OP)), Converter.CastToString(Converter.CastToInt((BillingFamily.AA))));
+            string conditionFilter = string.Format(" BillingFamily = {0} OR BillingFamily = {1} ", Converter.CastToString(Converter.CastToInt(BillingFamily.Utility)), Converter.CastToString(Converter.CastToInt((BillingFamily.CDR))));
 
             result = result + acc.GetAccountCreditAdjustmentDetails(ref creditsTable);
 
