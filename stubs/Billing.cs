@@ -389,24 +389,26 @@ namespace Welririx.Billing
 
     #region Credits
 
+    // The credits still open: a credit whose amount has all been refunded or applied is no longer listed.
+
     /// <summary>The account's credit adjustments: AdjustmentKey, BillingFamily, AvailableAmount, LineItemSetup.</summary>
     public Result GetAccountCreditAdjustmentDetails(ref DataTable p_dtDetails)
     {
-      p_dtDetails = BillingData.CopyRows("CreditAdjustments", "AccountKey = " + m_iAccountKey, "AdjustmentKey");
+      p_dtDetails = BillingData.CopyRows("CreditAdjustments", "AccountKey = " + m_iAccountKey + " AND AvailableAmount <> 0", "AdjustmentKey");
       return Result.Success;
     }
 
     /// <summary>The account's overpayments: PayKey, BillingFamily, BillTypeKey, AvailableAmount, escrow data, BatchNo, TraceNo.</summary>
     public Result GetAccountOverPaymentsDetails(ref DataTable p_dtDetails)
     {
-      p_dtDetails = BillingData.CopyRows("Overpayments", "AccountKey = " + m_iAccountKey, "PayKey");
+      p_dtDetails = BillingData.CopyRows("Overpayments", "AccountKey = " + m_iAccountKey + " AND AvailableAmount <> 0", "PayKey");
       return Result.Success;
     }
 
     /// <summary>The account's unapplied deposits and deposit adjustments: the two keys, BillingFamily, TransactionAmount, escrow data, LineItemSetup.</summary>
     public Result GetAccountUnappliedDepositsDetails(ref DataTable p_dtDetails)
     {
-      p_dtDetails = BillingData.CopyRows("Deposits", "AccountKey = " + m_iAccountKey, "DepositChargeKey, DepositAdjustmentKey");
+      p_dtDetails = BillingData.CopyRows("Deposits", "AccountKey = " + m_iAccountKey + " AND TransactionAmount <> 0", "DepositChargeKey, DepositAdjustmentKey");
       return Result.Success;
     }
 

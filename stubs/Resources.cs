@@ -94,6 +94,7 @@ namespace Welririx.Resources
       {
         l_res += Result.NoDataFound;
         m_objIdentity.IdentityKey = 1;
+        m_objIdentity.LoadByKey();
       }
       else
       {

@@ -91,12 +91,24 @@ namespace Welririx.Core.TransactionServer
     #region Methods
 
     /// <summary>
-    /// Builds the tables and reads the rows of the file (its own schema, if any, is ignored).
+    /// Builds the tables and reads the rows of the file (its own schema, if any, is ignored);
+    /// a value the file leaves out takes its column's default.
     /// </summary>
     public static Store Load(string p_sFile)
     {
       Store l_objStore = new Store();
       l_objStore.m_dsData.ReadXml(p_sFile, XmlReadMode.IgnoreSchema);
+      foreach (DataTable l_dtTable in l_objStore.m_dsData.Tables)
+      {
+        foreach (DataColumn l_dcColumn in l_dtTable.Columns)
+        {
+          if (l_dcColumn.DefaultValue is DBNull) continue;
+          foreach (DataRow l_drRow in l_dtTable.Rows)
+          {
+            if (l_drRow.IsNull(l_dcColumn)) l_drRow[l_dcColumn] = l_dcColumn.DefaultValue;
+          }
+        }
+      }
       l_objStore.m_dsData.AcceptChanges();
       return l_objStore;
     }
