@@ -16,7 +16,8 @@ namespace Welririx.Billing.Tests
     protected const string Overpayment75 = "CreditNode_Utility_Overpayments_2_1_1_1_75";
     protected const string EscrowOverpayment40 = "CreditNode_Utility_Overpayments_3_ESC-1001_2_5001_40";
     protected const string Adjustment50 = "CreditNode_Utility_AccountAdjustments_2_50";
-    protected const string CdrOverpayment60 = "CreditNode_CDR_Overpayments_4_1_1_1_60";
+    protected const string Deposit100 = "CreditNode_Utility_Deposits_2_1_1_100";
+    protected const string CdrOverpayment20 = "CreditNode_CDR_Overpayments_8_1_1_1_20";
 
     protected readonly AppletHost Host;
 

@@ -24,7 +24,7 @@ namespace Welririx.Billing.Tests
       Assert.Equal("Refund Account", Host.Top.Actions.Single().Caption);
       DataRow l_drRow = Grid.Data.Rows[0];
       Assert.Equal("100-0002", l_drRow["AccountNumber"]);
-      Assert.Equal(new[] { -115m, -155m, -50m, -320m }, new[] { "Overpayment", "DepositCharge", "CreditAdjustment", "RefundAmount" }.Select(l_sColumn => (decimal)l_drRow[l_sColumn]));
+      Assert.Equal(new[] { -135m, -155m, -50m, -340m }, new[] { "Overpayment", "DepositCharge", "CreditAdjustment", "RefundAmount" }.Select(l_sColumn => (decimal)l_drRow[l_sColumn]));
       Assert.Equal(3, Grid.Data.Rows.Count);
     }
 
@@ -71,7 +71,7 @@ namespace Welririx.Billing.Tests
       Ok(Host.Click("btnClose"));
 
       Assert.Single(Host.Windows);
-      Assert.Equal(-245m, RefundAmountOf("100-0002"));
+      Assert.Equal(-265m, RefundAmountOf("100-0002"));
     }
   }
 }

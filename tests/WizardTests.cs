@@ -98,7 +98,8 @@ namespace Welririx.Billing.Tests
 
       Assert.Equal("RefundCreditsAccount.aspx", Page);
       Assert.Equal(new[] { "CreditNode" }, Children(Tree.RootId));
-      Assert.Equal(new[] { "CreditNode_Utility" }, Children("CreditNode"));
+      Assert.Equal(new[] { "CreditNode_Utility", "CreditNode_CDR" }, Children("CreditNode"));
+      Assert.Equal(new[] { CdrOverpayment20 }, Children("CreditNode_CDR_Overpayments"));
       Assert.Equal(new[] { "CreditNode_Utility_AccountAdjustments", "CreditNode_Utility_Overpayments", "CreditNode_Utility_Deposits", "CreditNode_Utility_Deposit Adjustments" }, Children("CreditNode_Utility"));
       Assert.Equal(new[] { Overpayment75, EscrowOverpayment40 }, Children("CreditNode_Utility_Overpayments"));
       Assert.Equal(new[] { Adjustment50 }, Children("CreditNode_Utility_AccountAdjustments"));
@@ -154,7 +155,7 @@ namespace Welririx.Billing.Tests
       ToAddressPage(1, Overpayment75, EscrowOverpayment40);
 
       Assert.Equal("RefundCreditsAccountAddress.aspx", Page);
-      Assert.Equal("Account 100-0002: $320.00 eligible for refund.", Value("lblAccountVal"));
+      Assert.Equal("Account 100-0002: $340.00 eligible for refund.", Value("lblAccountVal"));
       Assert.Equal("Customer requests a refund of $115.00.", Value("lblCustomerRequestedAmount"));
       Assert.Equal(new[] { "Utility", "&nbsp;Overpayments&nbsp;", "$40.00", "&nbsp;must be refunded to escrow" },
         new[] { "lblEscrowBFVal_0", "lblEscrowModeVal_0", "lblEscrowAmountVal_0", "lblEscrowMustVal_0" }.Select(Value));
