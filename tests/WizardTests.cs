@@ -250,6 +250,20 @@ namespace Welririx.Billing.Tests
     }
 
     [Fact]
+    public void ChoosingTheMailedCheckAgainMakesTheContactsNameThePayee()
+    {
+      ToDetailsPage(1, "Smith", Overpayment75);
+      Ok(Host.Click("rbEscrowAccount_2"));
+      Ok(Host.Click("rbMailAddress"));
+      Ok(Host.Click("btnDone"));
+
+      DataRow l_drPayment = Table("RefundPayments").Rows.Cast<DataRow>().Single();
+      Assert.Equal((int)RefundMethod.MailingAddress, l_drPayment["PaymentMethod"]);
+      Assert.Equal(1, l_drPayment["EscrowAccountKey"]);
+      Assert.Equal("Smith John A", l_drPayment["RefundCheckIssuedTo"]);
+    }
+
+    [Fact]
     public void PreviousGoesBackAPageAtATimeKeepingCreditsAndRefundedTo()
     {
       ToDetailsPage(1, "Smith", Overpayment75);

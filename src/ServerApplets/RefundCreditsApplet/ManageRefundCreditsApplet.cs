@@ -1380,11 +1380,11 @@ namespace Welririx.Billing
             string l_sRefundedTo = Welririx.Core.Converter.CastToString(l_oRefundedTo);
             string[] l_sRefundedToName = l_sRefundedTo.Split('_');
             l_sRefundedTo = NullDefault.StringDefault;
-            for (int l_iCount = 0; l_iCount < l_sRefundedToName.Length; l_iCount++)
+            for (int l_iCount = 0; l_iCount < l_sRefundedToName.Length - 1; l_iCount++)
             {
               l_sRefundedTo += l_sRefundedToName[l_iCount] + " ";
             }
-            l_objRefundPayment.RefundCheckIssuedTo = l_sRefundedTo;
+            l_objRefundPayment.RefundCheckIssuedTo = l_sRefundedTo.Trim();
           }
         }
       }
