@@ -475,6 +475,7 @@ namespace Welririx.Core.Applet.Coordinator
         if (l_objButton == null) return Result.Success;
         if (l_objDisable != null) l_objButton.Enabled = !l_objDisable.Disabled;
         else l_objButton.Visible = l_objShow.Visible;
+        Log(l_objButton.ID + (l_objDisable != null ? (l_objDisable.Disabled ? " disabled" : " enabled") : (l_objShow.Visible ? " shown" : " hidden")));
       }
       else if (l_objAttribute != null)
       {
@@ -482,6 +483,7 @@ namespace Welririx.Core.Applet.Coordinator
         if (l_objControl == null) return Failure("No control " + l_objAttribute.ControlId + ".");
         if (l_objAttribute.Attribute == "Visible") l_objControl.Visible = l_objAttribute.Value;
         else l_objControl.Attributes[l_objAttribute.Attribute] = l_objAttribute.Value ? "true" : "false";
+        Log(l_objControl.ID + " " + l_objAttribute.Attribute + " " + l_objAttribute.Value);
       }
       else if (l_objValidation != null)
       {
