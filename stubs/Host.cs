@@ -266,7 +266,7 @@ namespace Welririx.Core.Applet.Coordinator
       return Request(delegate
       {
         Control l_objControl = Top == null ? null : Top.Find(p_sId);
-        if (!(l_objControl is IValueControl) || !l_objControl.Visible) return Failure("No control " + p_sId + " to type into.");
+        if (!(l_objControl is IValueControl) || !IsShown(l_objControl)) return Failure("No control " + p_sId + " to type into.");
         Result l_res = SetValue(Top.Applet, l_objControl, p_sValue);
         string l_sRule = Attribute(l_objControl, "OnChange");
         return string.IsNullOrEmpty(l_sRule) || !l_res.IsSuccess ? l_res : l_res + RunRule(Top.Applet, l_sRule, l_objControl.ID);
@@ -291,7 +291,7 @@ namespace Welririx.Core.Applet.Coordinator
       return Request(delegate
       {
         Control l_objControl = Top == null ? null : Top.Find(p_sId);
-        if (l_objControl == null || !l_objControl.Visible) return Failure("No control " + p_sId + " to click.");
+        if (l_objControl == null || !IsShown(l_objControl)) return Failure("No control " + p_sId + " to click.");
         WebControl l_objWebControl = (WebControl)l_objControl;
         if (!l_objWebControl.Enabled) return Failure(p_sId + " is disabled.");
         Welririx.UI.Web.Controls.RadioButton l_objRadio = l_objControl as Welririx.UI.Web.Controls.RadioButton;
