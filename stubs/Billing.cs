@@ -150,11 +150,6 @@ namespace Welririx.Billing
   /// </summary>
   internal static class BillingData
   {
-    public static DataTable Table(string p_sTable)
-    {
-      return Store.Current.Data.Tables[p_sTable];
-    }
-
     public static decimal ToDecimal(object p_oValue)
     {
       return p_oValue == null || p_oValue is DBNull ? NullDefault.DecimalDefault : Convert.ToDecimal(p_oValue);
@@ -163,8 +158,8 @@ namespace Welririx.Billing
     /// <summary>A writable copy of the rows that match, with the table's columns.</summary>
     public static DataTable CopyRows(string p_sTable, string p_sFilter, string p_sSort)
     {
-      DataTable l_dtCopy = Table(p_sTable).Clone();
-      foreach (DataRow l_drRow in Table(p_sTable).Select(p_sFilter, p_sSort))
+      DataTable l_dtCopy = BusinessComponent.Table(p_sTable).Clone();
+      foreach (DataRow l_drRow in BusinessComponent.Table(p_sTable).Select(p_sFilter, p_sSort))
       {
         l_dtCopy.ImportRow(l_drRow);
       }
@@ -176,13 +171,13 @@ namespace Welririx.Billing
     public static int Insert(string p_sTable, string p_sKeyColumn, params object[] p_oValues)
     {
       int l_iKey = Store.Current.NextKey(p_sTable, p_sKeyColumn);
-      DataRow l_drRow = Table(p_sTable).NewRow();
+      DataRow l_drRow = BusinessComponent.Table(p_sTable).NewRow();
       l_drRow[p_sKeyColumn] = l_iKey;
       for (int l_iIndex = 0; l_iIndex + 1 < p_oValues.Length; l_iIndex += 2)
       {
         l_drRow[(string)p_oValues[l_iIndex]] = p_oValues[l_iIndex + 1] is Enum ? Convert.ToInt32(p_oValues[l_iIndex + 1]) : p_oValues[l_iIndex + 1];
       }
-      Table(p_sTable).Rows.Add(l_drRow);
+      BusinessComponent.Table(p_sTable).Rows.Add(l_drRow);
       return l_iKey;
     }
   }
@@ -441,7 +436,7 @@ namespace Welririx.Billing
     private bool HasNegativeCredit(string p_sTable, string p_sKeyColumn, string p_sAmountColumn)
     {
       Dictionary<string, decimal> l_dicSums = new Dictionary<string, decimal>();
-      foreach (DataRow l_drRow in BillingData.Table(p_sTable).Select("AccountKey = " + m_iAccountKey + " AND " + p_sKeyColumn + " > 1"))
+      foreach (DataRow l_drRow in Table(p_sTable).Select("AccountKey = " + m_iAccountKey + " AND " + p_sKeyColumn + " > 1"))
       {
         BillingFamily l_eFamily = (BillingFamily)Converter.CastToInt(l_drRow["BillingFamily"]);
         if (Array.IndexOf(m_eFAMILIES, l_eFamily) < 0) continue;
@@ -708,7 +703,7 @@ namespace Welririx.Billing
     private static void TakeOff(string p_sTable, string p_sKeyColumn, int p_iKey, string p_sAmountColumn, decimal p_dAmount)
     {
       decimal l_dLeft = p_dAmount;
-      foreach (DataRow l_drRow in BillingData.Table(p_sTable).Select(p_sKeyColumn + " = " + p_iKey, p_sAmountColumn))
+      foreach (DataRow l_drRow in Table(p_sTable).Select(p_sKeyColumn + " = " + p_iKey, p_sAmountColumn))
       {
         decimal l_dAvailable = BillingData.ToDecimal(l_drRow[p_sAmountColumn]);
         if (l_dLeft <= 0m || l_dAvailable >= 0m) continue;

@@ -12,7 +12,7 @@ namespace Welririx.Core.Business
   {
     public IAccessUser User { get; set; }
 
-    protected static DataTable Table(string p_sTable)
+    protected internal static DataTable Table(string p_sTable)
     {
       return Store.Current.Data.Tables[p_sTable];
     }
