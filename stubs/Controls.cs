@@ -61,7 +61,6 @@ namespace Welririx.UI.Web.Controls
   {
     public enum TextFormats
     {
-      Text,
       Numeric,
       Currency
     }
@@ -197,7 +196,6 @@ namespace Welririx.UI.Web.Controls
 
   public enum DataType
   {
-    STRING,
     INTEGER,
     DECIMAL,
     ACCOUNT

@@ -162,11 +162,10 @@ namespace Welririx.Core.Applet.Coordinator
     {
       return Request(delegate
       {
-        Window l_objWindow = m_colWindows.LastOrDefault(l_objOpen => l_objOpen.Actions != null);
+        Window l_objWindow = ToDoWindow;
         MenuCommand l_objCommand = l_objWindow == null ? null : l_objWindow.Actions.Find(l_objAction => string.Equals(l_objAction.Caption, p_sCaption, StringComparison.OrdinalIgnoreCase));
         if (l_objCommand == null) return Failure("No action " + p_sCaption + ".");
-        Grid l_objGrid = FindAll<Grid>(l_objWindow.Page).First();
-        return RunRule(l_objWindow.Applet, l_objCommand.Rule, null, l_objGrid.ID);
+        return RunRule(l_objWindow.Applet, l_objCommand.Rule, null, GridOf(l_objWindow).ID);
       });
     }
 
@@ -175,9 +174,9 @@ namespace Welririx.Core.Applet.Coordinator
     {
       return Request(delegate
       {
-        Window l_objWindow = m_colWindows.LastOrDefault(l_objOpen => l_objOpen.Actions != null);
+        Window l_objWindow = ToDoWindow;
         if (l_objWindow == null) return Failure("No to-do list is open.");
-        Grid l_objGrid = FindAll<Grid>(l_objWindow.Page).First();
+        Grid l_objGrid = GridOf(l_objWindow);
         return ((IToDoList)l_objWindow.Applet).UpdateToDoListGrid(l_objGrid.ID, new GridState(l_objGrid), User, new StringDictionary());
       });
     }
@@ -187,7 +186,7 @@ namespace Welririx.Core.Applet.Coordinator
     {
       return Request(delegate
       {
-        Grid l_objGrid = Top == null ? null : FindAll<Grid>(Top.Page).FirstOrDefault();
+        Grid l_objGrid = GridOf(Top);
         if (l_objGrid == null || l_objGrid.Data == null) return Failure("No grid with rows on the window.");
         l_objGrid.SelectedIndexes.Clear();
         foreach (int l_iRow in p_iRows)
@@ -205,7 +204,7 @@ namespace Welririx.Core.Applet.Coordinator
     {
       return Request(delegate
       {
-        Grid l_objGrid = Top == null ? null : FindAll<Grid>(Top.Page).FirstOrDefault();
+        Grid l_objGrid = GridOf(Top);
         DataTablePager l_objPager = l_objGrid == null ? null : l_objGrid.Data as DataTablePager;
         if (l_objPager == null) return Failure("No paged grid on the window.");
         l_objGrid.SelectedIndexes.Clear();
@@ -267,9 +266,7 @@ namespace Welririx.Core.Applet.Coordinator
       {
         Control l_objControl = Top == null ? null : Top.Find(p_sId);
         if (!(l_objControl is IValueControl) || !IsShown(l_objControl)) return Failure("No control " + p_sId + " to type into.");
-        Result l_res = SetValue(Top.Applet, l_objControl, p_sValue);
-        string l_sRule = Attribute(l_objControl, "OnChange");
-        return string.IsNullOrEmpty(l_sRule) || !l_res.IsSuccess ? l_res : l_res + RunRule(Top.Applet, l_sRule, l_objControl.ID);
+        return TypeIn(Top.Applet, l_objControl, p_sValue);
       });
     }
 
@@ -348,9 +345,7 @@ namespace Welririx.Core.Applet.Coordinator
         Window l_objWindow = TopWindowOf(l_objSearch.Applet);
         Control l_objBound = FindAll<Control>(l_objWindow.Page).FirstOrDefault(l_objControl => Attribute(l_objControl, "Binding") == l_objSearch.PropertyPath);
         if (l_objBound == null) return Failure("No control is bound to " + l_objSearch.PropertyPath + ".");
-        Result l_res = SetValue(l_objSearch.Applet, l_objBound, l_sCode);
-        string l_sRule = Attribute(l_objBound, "OnChange");
-        return string.IsNullOrEmpty(l_sRule) ? l_res : l_res + RunRule(l_objSearch.Applet, l_sRule, l_objBound.ID);
+        return TypeIn(l_objSearch.Applet, l_objBound, l_sCode);
       });
     }
 
@@ -619,6 +614,26 @@ namespace Welririx.Core.Applet.Coordinator
           if (l_sPath != null && !(l_objControl is Grid)) ((IValueControl)l_objControl).Value = Resolve(l_objWindow.Applet, l_sPath);
         }
       }
+    }
+
+    /// <summary>The user's typing: the value goes to the control and its binding, then the control's change rule runs.</summary>
+    private Result TypeIn(VisualApplet p_objApplet, Control p_objControl, object p_oValue)
+    {
+      Result l_res = SetValue(p_objApplet, p_objControl, p_oValue);
+      string l_sRule = Attribute(p_objControl, "OnChange");
+      return string.IsNullOrEmpty(l_sRule) || !l_res.IsSuccess ? l_res : l_res + RunRule(p_objApplet, l_sRule, p_objControl.ID);
+    }
+
+    /// <summary>The window of the to-do list opened last, or null.</summary>
+    private Window ToDoWindow
+    {
+      get { return m_colWindows.LastOrDefault(l_objOpen => l_objOpen.Actions != null); }
+    }
+
+    /// <summary>The first grid of the window, or null.</summary>
+    private static Grid GridOf(Window p_objWindow)
+    {
+      return p_objWindow == null ? null : FindAll<Grid>(p_objWindow.Page).FirstOrDefault();
     }
 
     /// <summary>Writes the value into the control and through its binding into the component.</summary>

@@ -68,10 +68,14 @@ namespace Welririx.Billing.Tests
       return l_objGrid.Data.Rows.Cast<DataRow>().Where(l_drRow => (string)l_drRow["AccountNumber"] == p_sAccountNumber).Select(l_drRow => (decimal)l_drRow["RefundAmount"]).Single();
     }
 
-    /// <summary>Opens the wizard on row p_iRow of the to-do list's first page.</summary>
+    /// <summary>The page of the to-do list that OpenWizard picks its row on.</summary>
+    protected int ListPage = 1;
+
+    /// <summary>Opens the wizard on row p_iRow of the to-do list's page ListPage.</summary>
     protected void OpenWizard(int p_iRow)
     {
       Ok(Host.OpenToDoList(ToDoList));
+      if (ListPage > 1) Ok(Host.GoToPage(ListPage));
       Ok(Host.SelectRows(p_iRow));
       Ok(Host.RunAction("Refund Account"));
     }

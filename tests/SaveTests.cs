@@ -103,17 +103,8 @@ namespace Welririx.Billing.Tests
     [Fact]
     public void AmountAboveEveryApprovalLevelIsRefused()
     {
-      Ok(Host.OpenToDoList(ToDoList));
-      Ok(Host.GoToPage(2));
-      Ok(Host.SelectRows(2));
-      Ok(Host.RunAction("Refund Account"));
-      Ok(Host.Click("btnNext"));
-      Ok(Host.Check("CreditNode_CDR_Overpayments_7_1_1_1_12000", true));
-      Ok(Host.Click("btnNext"));
-      Ok(Host.SetValue("ebCustomerLastName", "Jones"));
-      Ok(Host.Click("btnSearchContact"));
-      Ok(Host.SelectRows(1));
-      Ok(Host.Click("btnNext"));
+      ListPage = 2;
+      ToDetailsPage(2, "Jones", "CreditNode_CDR_Overpayments_7_1_1_1_12000");
       Ok(Host.Click("btnDone"));
 
       Assert.Equal("The amount to refund is not valid.", LastMessage);

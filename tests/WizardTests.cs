@@ -121,10 +121,8 @@ namespace Welririx.Billing.Tests
     [Fact]
     public void AccountWithNoCreditLeftShowsCreditsAloneWithNextDisabledAndLosesItsFlag()
     {
-      Ok(Host.OpenToDoList(ToDoList));
-      Ok(Host.GoToPage(2));
-      Ok(Host.SelectRows(1));
-      Ok(Host.RunAction("Refund Account"));
+      ListPage = 2;
+      OpenWizard(1);
       Ok(Host.Click("btnNext"));
 
       Assert.Equal(new[] { "CreditNode" }, Children(Tree.RootId));
