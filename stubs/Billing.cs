@@ -463,9 +463,10 @@ namespace Welririx.Billing
     /// <summary>Rows of one page of the to-do list.</summary>
     public const int PAGESIZE = 3;
 
-    /// <summary>Creates, when p_objPager is null, a pager over (AccountKey, AccountNumber) of the flagged accounts, by key.</summary>
+    /// <summary>Creates, when p_objPager is null, a pager over (AccountKey, AccountNumber) of the flagged accounts, by key; fails when the store holds no accounts.</summary>
     public Result LoadRefundEligibleAccounts(ref DataTablePager p_objPager)
     {
+      if (Table("Accounts") == null) return new Result(1, ResultSeverity.Error, "The accounts could not be loaded.");
       if (p_objPager == null)
       {
         DataTable l_dtAccounts = new DataTable("EligibleAccounts");

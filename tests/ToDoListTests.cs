@@ -1,6 +1,8 @@
 using System.Data;
 using System.Linq;
+using Welririx.Core;
 using Welririx.Core.Applet.Coordinator;
+using Welririx.Core.TransactionServer;
 using Welririx.UI.Web.Controls;
 using Xunit;
 
@@ -26,6 +28,16 @@ namespace Welririx.Billing.Tests
       Assert.Equal("100-0002", l_drRow["AccountNumber"]);
       Assert.Equal(new[] { -135m, -155m, -50m, -340m }, new[] { "Overpayment", "DepositCharge", "CreditAdjustment", "RefundAmount" }.Select(l_sColumn => (decimal)l_drRow[l_sColumn]));
       Assert.Equal(3, Grid.Data.Rows.Count);
+    }
+
+    [Fact]
+    public void AccountsThatFailToLoadGiveTheFailureAndAnEmptyGrid()
+    {
+      Store.Current.Data.Tables.Remove("Accounts");
+      Result l_res = Host.OpenToDoList(ToDoList);
+
+      Assert.Equal("The accounts could not be loaded.", l_res.Description);
+      Assert.Null(Grid.Data);
     }
 
     [Fact]

@@ -96,10 +96,10 @@ namespace Welririx.Billing
             Result result = Result.Success;
             eligibleAccounts = null;
             IAccountCollection accColl = this.CompList.GetById<IAccountCollection>(m_AccountCollection);
+            result = result + accColl.LoadRefundEligibleAccounts(ref eligibleAccounts);
 
             if(result.IsSuccess)
             {
-                result = result + accColl.LoadRefundEligibleAccounts(ref eligibleAccounts);
                 eligibleAccounts.AfterPage += new EventHandler<PagerEventArgs>(this.GridAfterPageEvent);
                 translateDataTablePagerColumns(eligibleAccounts);
             }
