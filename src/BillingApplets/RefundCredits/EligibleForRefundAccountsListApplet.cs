@@ -20,7 +20,7 @@ namespace Welririx.Billing
         private const string m_REFUNDCREDITSRUNCOLLECTIONMoniker = "Welririx.Billing.RefundCreditsRunCollection";
         private const string m_AccountCollectionMoniker = "Welririx.Billing.AccountCollection";
         private const string m_REFUNDCREDITSRUNMoniker = "Welririx.Billing.RefundCreditsRun";
-        private const string m_REFUNDACCOUNTSLISTAPPLETMoniker = "Welririx.Billing.ManageRefundCreditsApplet";
+        private const string m_MANAGEREFUNDCREDITSAPPLETMoniker = "Welririx.Billing.ManageRefundCreditsApplet";
         private const string m_ACCOUNTINFOVIEWERAPPLET = "Welririx.Billing.AccountInformationViewerApplet";
         private const string m_SVGRIDID = "grdRefundAccountsList";
         private const string m_AccountCollection = "AccountCollection";
@@ -82,11 +82,11 @@ namespace Welririx.Billing
         {
             Result result = Result.Success;
             result = result + DefineGrid(p_grid);
-            DataTablePager elgibileRefundAccounts = null;
-            result = result + LoadRefundEligibleAccounts(out elgibileRefundAccounts);
-            if (result.IsSuccess && elgibileRefundAccounts != null)
+            DataTablePager eligibleRefundAccounts = null;
+            result = result + LoadRefundEligibleAccounts(out eligibleRefundAccounts);
+            if (result.IsSuccess && eligibleRefundAccounts != null)
             {
-                p_grid.AddData(elgibileRefundAccounts);
+                p_grid.AddData(eligibleRefundAccounts);
             }
             return result;
         }
@@ -124,11 +124,9 @@ namespace Welririx.Billing
 
             AddDerivedColumns(dataTablePager);
 
-            for (int i = 0; i < (dataTablePager.Rows).Count; i++)
+            for (int i = 0; i < dataTablePager.Rows.Count; i++)
             {
-                DataRow tempRow = dataTablePager.Rows[i];
-
-                result = result + PreparePagedDataForGrid(tempRow);
+                result = result + PreparePagedDataForGrid(dataTablePager.Rows[i]);
             }
 
             if (result.IsSuccess)
@@ -171,7 +169,7 @@ namespace Welririx.Billing
             decimal creditAdjustment = NullDefault.DecimalDefault;
             decimal refundAmount = NullDefault.DecimalDefault;
 
-            int accountKey = Converter.CastToInt((dr["AccountKey"]));
+            int accountKey = Converter.CastToInt(dr["AccountKey"]);
 
             result = result + CalculateRefundAvailableCredits(accountKey, out overpayment, out depositCharge, out creditAdjustment, out refundAmount);
 
@@ -223,12 +221,12 @@ namespace Welririx.Billing
         {
             Result result = Result.Success;
 
-            DataTablePager elgibileRefundAccounts = null;
-            result = result + LoadRefundEligibleAccounts(out elgibileRefundAccounts);
+            DataTablePager eligibleRefundAccounts = null;
+            result = result + LoadRefundEligibleAccounts(out eligibleRefundAccounts);
        
             if (result.IsSuccess)
             {
-                p_gsState.AddData(elgibileRefundAccounts);
+                p_gsState.AddData(eligibleRefundAccounts);
             }
            
             return result;
@@ -251,7 +249,7 @@ namespace Welririx.Billing
                 if (gsRefundAccountsList.SelectedRows.Count == 1)
                 {
                     result = result + CallChildApplet(
-                        m_REFUNDACCOUNTSLISTAPPLETMoniker,
+                        m_MANAGEREFUNDCREDITSAPPLETMoniker,
                         new EventDelegate(OnCloseRefundCreditsPopup),
                         new object[] { Converter.CastToInt(gsRefundAccountsList.SelectedRows[0].Cells["AccountKey"].Value) }
                     );
@@ -282,20 +280,20 @@ namespace Welririx.Billing
         {
             Result result = Result.Success;
 
-            string refundAccountsListSate = Converter.CastToString(GetStateValue(m_SVGRIDID));
-            if (refundAccountsListSate != NullDefault.StringDefault)
+            string refundAccountsListGridId = Converter.CastToString(GetStateValue(m_SVGRIDID));
+            if (refundAccountsListGridId != NullDefault.StringDefault)
             {
-                object grid = GetControlValueContaining(refundAccountsListSate);
+                object grid = GetControlValueContaining(refundAccountsListGridId);
                 if (grid != null)
                 {
-                    DataTablePager elgibileRefundAccounts = null;
-                    result = result + LoadRefundEligibleAccounts(out elgibileRefundAccounts);
+                    DataTablePager eligibleRefundAccounts = null;
+                    result = result + LoadRefundEligibleAccounts(out eligibleRefundAccounts);
                                         
                     GridState gridState = grid as GridState;
 
                     if (result.IsSuccess)
                     {
-                        result = result + gridState.AddData(elgibileRefundAccounts);
+                        result = result + gridState.AddData(eligibleRefundAccounts);
                     }
                 }
             }
@@ -432,7 +430,7 @@ namespace Welririx.Billing
             DataTable creditsTable = new DataTable();
             DataTable overpaymentsTable = new DataTable();
             DataTable depositChargeTable = new DataTable();
-            string conditionFilter = string.Format(" BillingFamily = {0} OR BillingFamily = {1} ", Converter.CastToString(Converter.CastToInt(BillingFamily.Utility)), Converter.CastToString(Converter.CastToInt((BillingFamily.CDR))));
+            string conditionFilter = string.Format(" BillingFamily = {0} OR BillingFamily = {1} ", Converter.CastToString(Converter.CastToInt(BillingFamily.Utility)), Converter.CastToString(Converter.CastToInt(BillingFamily.CDR)));
 
             result = result + acc.GetAccountCreditAdjustmentDetails(ref creditsTable);
 
