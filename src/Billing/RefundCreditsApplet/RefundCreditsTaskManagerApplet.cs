@@ -18,7 +18,7 @@ namespace Welririx.Billing {
 
         #region Constants, Variables and Properties
 
-        private const string m_REFUNDCREDITSMoniker = "Welririx.Billing.RefundCreditsRun";
+        private const string m_REFUNDCREDITSRUNMoniker = "Welririx.Billing.RefundCreditsRun";
         private const string m_ACCOUNTGROUPMoniker = "Welririx.Billing.AccountGroup";
         private const string m_SUBGROUPMoniker = "Welririx.Billing.SubGroup";
         private const string m_BILLINGCYCLEMoniker = "Welririx.Billing.Cycle";
@@ -46,28 +46,27 @@ namespace Welririx.Billing {
         /// </summary>
         public string TaskConfig {
             get {
-                XmlSerializer resultSerializer = new XmlSerializer(typeof(RefundCreditsRunTaskCondition));
+                XmlSerializer conditionSerializer = new XmlSerializer(typeof(RefundCreditsRunTaskCondition));
                 StringBuilder configString = new StringBuilder();
                 StringWriter textWriter = new StringWriter(configString);
 
                 Result result = Result.Success;
                 result = this.GetRefundCreditsRunStateValue(m_SVREFUNDCREDITSRUNTASKCONDITION, out m_RefundCreditsRunTaskCondition);
 
-                object configObject = m_RefundCreditsRunTaskCondition;
-                if ((result.IsSuccess) && configObject != null) {
-                    resultSerializer.Serialize(textWriter, configObject);
+                if (result.IsSuccess && m_RefundCreditsRunTaskCondition != null) {
+                    conditionSerializer.Serialize(textWriter, m_RefundCreditsRunTaskCondition);
                 }
 
                 return configString.ToString();
             }
 
             set {
-                XmlSerializer resultSerializer = new XmlSerializer(typeof(RefundCreditsRunTaskCondition));
+                XmlSerializer conditionSerializer = new XmlSerializer(typeof(RefundCreditsRunTaskCondition));
                 StringReader stringReader = null;
 
                 if (value.Length > 0) {
                     stringReader = new StringReader(value);
-                    m_RefundCreditsRunTaskCondition = (RefundCreditsRunTaskCondition)resultSerializer.Deserialize(stringReader);
+                    m_RefundCreditsRunTaskCondition = (RefundCreditsRunTaskCondition)conditionSerializer.Deserialize(stringReader);
                 }
 
                 this.SaveStateValue(m_SVREFUNDCREDITSRUNTASKCONDITION, m_RefundCreditsRunTaskCondition);
@@ -93,7 +92,7 @@ namespace Welririx.Billing {
             result = result + base.SetDefaultValues();
 
             if (result.IsSuccess) {
-                IRefundCreditsRun refundCreditsRun = this.NewComponent(m_REFUNDCREDITSMoniker, this.CurrentUser) as IRefundCreditsRun;
+                IRefundCreditsRun refundCreditsRun = this.NewComponent(m_REFUNDCREDITSRUNMoniker, this.CurrentUser) as IRefundCreditsRun;
 
                 if (refundCreditsRun != null) {
                     this.CompList.Add(refundCreditsRun, m_REFUNDCREDITSRUN);
@@ -277,7 +276,7 @@ namespace Welririx.Billing {
                         refundCreditsRun.RefundCreditsRunType = (RefundCreditsRunType)m_RefundCreditsRunTaskCondition.RefundCreditRunType;
                     }
 
-                    bool editCreditExceedingBool = (refundCreditsRun.RefundCreditsRunType == RefundCreditsRunType.ReExtract ? true : false);
+                    bool editCreditExceedingBool = refundCreditsRun.RefundCreditsRunType == RefundCreditsRunType.ReExtract;
 
                     result += this.SetControlValueContaining(m_CREDITEXCEEDINGEditBox, Converter.CastToString(m_RefundCreditsRunTaskCondition.CreditExceeding));
                     refundCreditsRun.AccountGroup.Code = m_RefundCreditsRunTaskCondition.Group;
@@ -392,19 +391,19 @@ namespace Welririx.Billing {
         /// <summary>
         /// validation routine for Account Group
         /// </summary>
-        /// <param name="p_sCycleGroupCode">string</param>
+        /// <param name="p_sAccountGroupCode">string</param>
         /// <param name="p_bIsValid"></param>
         /// <returns></returns>
-        private Result ValidateGroup(string p_sCycleGroupCode, out bool p_bIsValid) {
+        private Result ValidateGroup(string p_sAccountGroupCode, out bool p_bIsValid) {
             Result result = Result.Success;
             p_bIsValid = NullDefault.BoolDefault;
 
-            if (p_sCycleGroupCode != NullDefault.StringDefault) {
-                IAccountGroup cycleGroup = this.NewComponent(m_ACCOUNTGROUPMoniker, this.CurrentUser) as IAccountGroup;
+            if (p_sAccountGroupCode != NullDefault.StringDefault) {
+                IAccountGroup accountGroup = this.NewComponent(m_ACCOUNTGROUPMoniker, this.CurrentUser) as IAccountGroup;
 
-                if (cycleGroup != null) {
-                    cycleGroup.Code = p_sCycleGroupCode;
-                    result += cycleGroup.LoadByKey();
+                if (accountGroup != null) {
+                    accountGroup.Code = p_sAccountGroupCode;
+                    result += accountGroup.LoadByKey();
 
                     if (!result.IsNoDataFound) {
                         p_bIsValid = true;
