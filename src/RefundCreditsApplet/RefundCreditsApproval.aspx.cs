@@ -9,7 +9,7 @@ namespace Welririx.Billing
 	using Welririx.Billing.BillingCommonApplet;
 
 	/// <summary>
-	/// Summary description for RefundCreditssApproval.
+	/// Summary description for RefundCreditsApproval.
 	/// </summary>
 	/// 
 	public class RefundCreditsApproval : Welririx.UI.Web.Controls.Page

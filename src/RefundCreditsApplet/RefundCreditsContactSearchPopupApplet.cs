@@ -467,13 +467,13 @@ namespace Welririx.Billing
 		/// <returns></returns>
 		private Result LoadMessages(string p_sMsgId, out string p_sMessage, params string[] p_sParams)
 		{
-			Result local = Result.Success;
+			Result result = Result.Success;
 			p_sMessage=p_sMsgId;
 			if (ServerApplication.Strings != null)
 			{
-				local+=LoadLocalString(ref p_sMessage, p_sMsgId, p_sParams);
+				result+=LoadLocalString(ref p_sMessage, p_sMsgId, p_sParams);
 			}
-			return local;
+			return result;
 		}
 
 		#endregion Methods
