@@ -81,7 +81,7 @@ namespace Welririx.Billing
     /// <summary>
     /// this constant is for Refund Credits Contact Search Popup Applet Mokier.
     /// </summary>
-    public const string m_REFUNDCREDITSCONTACTSEARCHPPOPUPMoniker = "Welririx.Billing.RefundCreditsContactSearchPopupApplet";
+    public const string m_REFUNDCREDITSCONTACTSEARCHPOPUPMoniker = "Welririx.Billing.RefundCreditsContactSearchPopupApplet";
 
     /// <summary>
     /// this constant is for EscrowAccounts Component Mokier.
@@ -1320,7 +1320,7 @@ namespace Welririx.Billing
         string l_sLastName = Welririx.Core.Converter.CastToString(GetControlValueContaining(m_CUSTOMERLASTNAMEEditBox));
         string l_sFirstName = Welririx.Core.Converter.CastToString(GetControlValueContaining(m_CUSTOMERFIRSTNAMEEditBox));
         string l_sContactType = Welririx.Core.Converter.CastToString(GetControlValueContaining(m_CONTACTTYPEEditBox));
-        l_res += CallChildApplet(m_REFUNDCREDITSCONTACTSEARCHPPOPUPMoniker,
+        l_res += CallChildApplet(m_REFUNDCREDITSCONTACTSEARCHPOPUPMoniker,
                 new EventDelegate(OnCloseRefundedToPopup), l_sLastName, l_sFirstName, l_objRefundPayment.City, l_objRefundPayment.State, l_objRefundPayment.ZIP, l_sContactType);
       }
       else
@@ -1467,11 +1467,11 @@ namespace Welririx.Billing
     {
       Result l_res = Result.Success;
       object l_oUtilApprovalflag = GetStateValue(m_SVUTILAPPROVALFLAG);
-      object l_bCDRApprovalFlag = GetStateValue(m_SVCDRAPPROVALFLAG);
+      object l_oCDRApprovalFlag = GetStateValue(m_SVCDRAPPROVALFLAG);
 
-      if (l_oUtilApprovalflag != null && l_bCDRApprovalFlag != null)
+      if (l_oUtilApprovalflag != null && l_oCDRApprovalFlag != null)
       {
-        if ((bool)l_oUtilApprovalflag && (bool)l_bCDRApprovalFlag)
+        if ((bool)l_oUtilApprovalflag && (bool)l_oCDRApprovalFlag)
         {
           l_res += CloseModalView(m_CLOSEPARENTWINDOW);
         }
@@ -2069,35 +2069,35 @@ namespace Welririx.Billing
     /// </summary>
     /// <param name="p_objRefund">Refund Object</param>
     /// <param name="p_dTotalRefundAmount">Total Amount to be refunded</param>
-    /// <param name="bCDRApprovalFlag">Indicates whether approval for CDR is required or not</param>
+    /// <param name="p_bCDRApprovalFlag">Indicates whether approval for CDR is required or not</param>
     /// <param name="p_bProceed"> Indicates to proceed or stop</param>
     /// <returns>Result</returns>
     private Result CheckApprovalForCDR(IRefund p_objRefund,
-                                decimal p_dTotalRefundAmount, out bool bCDRApprovalFlag, out bool p_bProceed)
+                                decimal p_dTotalRefundAmount, out bool p_bCDRApprovalFlag, out bool p_bProceed)
     {
       Result l_res = Result.Success;
       p_bProceed = true;
-      bCDRApprovalFlag = true;
+      p_bCDRApprovalFlag = true;
 
       IRefundApproval l_objRefundApproval = NewComponent(m_REFUNDAPPROVALMoniker, CurrentUser) as IRefundApproval;
       if (l_objRefundApproval != null)
       {
-        int l_iLinitemSetupKey = NullDefault.IntDefault;
+        int l_iLineItemSetupKey = NullDefault.IntDefault;
         bool l_bIsAmountExists = NullDefault.BoolDefault;
         string l_sApprovalLevel = NullDefault.StringDefault;
 
-        l_res += l_objRefundApproval.CheckApproval(BillingFamily.CDR, p_dTotalRefundAmount, ref l_iLinitemSetupKey,
-                                                        ref bCDRApprovalFlag, ref l_bIsAmountExists, ref l_sApprovalLevel,
+        l_res += l_objRefundApproval.CheckApproval(BillingFamily.CDR, p_dTotalRefundAmount, ref l_iLineItemSetupKey,
+                                                        ref p_bCDRApprovalFlag, ref l_bIsAmountExists, ref l_sApprovalLevel,
                                                         ref p_objRefund);
 
         if (l_res.IsSuccess)
         {
-          if (l_iLinitemSetupKey > 1)
+          if (l_iLineItemSetupKey > 1)
           {
-            p_objRefund.RefundLineItemSetup.LineItemSetupKey = l_iLinitemSetupKey;
+            p_objRefund.RefundLineItemSetup.LineItemSetupKey = l_iLineItemSetupKey;
             if (l_bIsAmountExists)
             {
-              if (!bCDRApprovalFlag)
+              if (!p_bCDRApprovalFlag)
               {
                 SaveStateValue(m_SVCDRAPPROVALLEVEL, l_sApprovalLevel);
                 l_objRefundApproval.Status = ApprovalStatus.Pending;
@@ -2514,9 +2514,7 @@ namespace Welririx.Billing
       {
         if (l_oState.CheckedNodeIds.Count > NullDefault.IntDefault)
         {
-          StringCollection l_strValues = new StringCollection();
-          l_strValues = l_oState.CheckedNodeIds;
-          SaveStateValue(m_SVSELECTEDNODESIDS, l_strValues);
+          SaveStateValue(m_SVSELECTEDNODESIDS, l_oState.CheckedNodeIds);
         }
         else
         {
@@ -2751,8 +2749,8 @@ namespace Welririx.Billing
       if (p_bApprovalFlag)
       {
         object l_oUtilApprovalflag = GetStateValue(m_SVUTILAPPROVALFLAG);
-        object l_bCDRApprovalFlag = GetStateValue(m_SVCDRAPPROVALFLAG);
-        if ((bool)l_oUtilApprovalflag && (bool)l_bCDRApprovalFlag)
+        object l_oCDRApprovalFlag = GetStateValue(m_SVCDRAPPROVALFLAG);
+        if ((bool)l_oUtilApprovalflag && (bool)l_oCDRApprovalFlag)
         {
           l_res += Page.AddCommand(new CmdSetInternalButtonVisible(m_SUBMITButton, false)); //Final Submit button
           l_res += Page.AddCommand(new CmdSetInternalButtonVisible("btnCancel", false)); // Close Button
@@ -2863,7 +2861,7 @@ namespace Welririx.Billing
             }
 
             // needs cdr approval
-            if (!(bool)l_bCDRApprovalFlag)
+            if (!(bool)l_oCDRApprovalFlag)
             {
               object l_oCDRRefundAmount = GetStateValue(m_SVCDRREFUNDAMOUNT);
               if (l_oCDRRefundAmount != null)
@@ -3596,8 +3594,8 @@ namespace Welririx.Billing
                     {
                       if (l_objEscrowAccounts.Count > NullDefault.IntDefault)
                       {
-                        string l_sEscorwAccoutsLabel = NullDefault.StringDefault;
-                        l_res += LoadMessages(m_ESCROW, out l_sEscorwAccoutsLabel);
+                        string l_sEscrowAccountsLabel = NullDefault.StringDefault;
+                        l_res += LoadMessages(m_ESCROW, out l_sEscrowAccountsLabel);
 
                         if (l_res.IsSuccess)
                         {
@@ -3606,7 +3604,7 @@ namespace Welririx.Billing
                                   "{img:Billing\\Setup\\AddressTemplate\\Bullet2.gif} {0}", 450, DynamicGUI.ControlAlignment.Left);
                           p_objDynamicGUI.SetParent(m_ESCROWACCOUNTTextTemplate);
 
-                          l_res += p_objDynamicGUI.AddLabel(m_ESCROWACCOUNTSLabel, l_sEscorwAccoutsLabel);
+                          l_res += p_objDynamicGUI.AddLabel(m_ESCROWACCOUNTSLabel, l_sEscrowAccountsLabel);
                           p_objDynamicGUI.SetToDefaultParent();
                           l_res += GetDynamicGUI(m_REFUNDCREDITSACCOUNTS4GroupArea, out p_objDynamicGUI);
                           if (l_res.IsSuccess)
@@ -3696,7 +3694,7 @@ namespace Welririx.Billing
     /// <param name="p_bIsOverpaymentNodeForUtilityExists">Boolean indicating whether Overpayment Node For Utility exits or not</param>
     /// <param name="p_bIsOverpaymentNodeForCDRExists">Boolean indicating whether Overpayment Node For CDR exits or not</param>
     /// <param name="p_bIsDepositNodeForUtilityExists">Boolean indicating whether Deposit Node For Utility exits or not</param>
-    /// <param name="isDepositAdjustMentExists">Describes is deposit adj exists in account</param>
+    /// <param name="p_bIsDepositAdjustmentExists">Describes is deposit adj exists in account</param>
     /// <param name="p_bIsDepositNodeForCDRExists">Boolean indicating whether Deposit Node For CDR exits or not</param>
     /// <param name="p_dtAdjustment">Adjustments Data Table</param>     
     /// <param name="p_dtOverpayment">Overpayments Data Table</param>
@@ -3707,7 +3705,7 @@ namespace Welririx.Billing
                                           bool p_bIsOverpaymentNodeForUtilityExists,
                                           bool p_bIsOverpaymentNodeForCDRExists,
                                           bool p_bIsDepositNodeForUtilityExists,
-                                          bool isDepositAdjustMentExists,
+                                          bool p_bIsDepositAdjustmentExists,
                                           bool p_bIsDepositNodeForCDRExists,
                                           DataTable p_dtAdjustment,
                                           DataTable p_dtOverpayment,
@@ -3716,8 +3714,6 @@ namespace Welririx.Billing
     {
       Result l_res = Result.Success;
 
-      string l_sActual_Node_Id = NullDefault.StringDefault;
-      string l_sChild_Node_Id = NullDefault.StringDefault;
       bool l_bIsBillingFamilyNodeExists = false;
       bool l_bIsUtilityNodeExists = false;
       double l_dTotalAmount = NullDefault.DoubleDefault;
@@ -3785,7 +3781,7 @@ namespace Welririx.Billing
 
       if (l_res.IsSuccess)
       {
-        if (isDepositAdjustMentExists)
+        if (p_bIsDepositAdjustmentExists)
         {
           l_res += RenderDepositNodeForBillingFamily(p_dtDeposits, l_bIsUtilityNodeExists,
                                                      BillingFamily.Utility, true, out l_dTotalAmount);
@@ -3826,15 +3822,15 @@ namespace Welririx.Billing
     {
       Result l_res = Result.Success;
 
-      string l_sActual_Node_Id = NullDefault.StringDefault;
-      string l_sChild_Node_Id = NullDefault.StringDefault;
+      string l_sNodeId = NullDefault.StringDefault;
+      string l_sParentNodeId = NullDefault.StringDefault;
       TreeNodeWeb l_objTreeNodeWeb = null;
       string l_sRootNodeId = m_CREDITSNODE;
       double l_dTotalRefundAmount = NullDefault.DoubleDefault;
 
       // Create billing family nodes
-      l_sActual_Node_Id = l_sRootNodeId + "_" + Welririx.Core.Converter.CastToString(BillingFamily.Utility);
-      l_objTreeNodeWeb = new TreeNodeWeb(l_sActual_Node_Id, Welririx.Core.Converter.CastToString(BillingFamily.Utility));
+      l_sNodeId = l_sRootNodeId + "_" + Welririx.Core.Converter.CastToString(BillingFamily.Utility);
+      l_objTreeNodeWeb = new TreeNodeWeb(l_sNodeId, Welririx.Core.Converter.CastToString(BillingFamily.Utility));
       l_objTreeNodeWeb.MightHaveChildren = true;
       l_objTreeNodeWeb.IconUrl = m_BILLINGFAMILYTreeNodeIconURL;
       l_res += Page.AddCommand(new CmdAddTreeNode(GetDecoratedName(m_BILLTYPETree), l_sRootNodeId, l_objTreeNodeWeb));
@@ -3846,17 +3842,17 @@ namespace Welririx.Billing
         string l_sMessage = NullDefault.StringDefault;
         l_res += LoadMessages(m_ADJUSTMENTNODEID, out l_sMessage);
 
-        l_sChild_Node_Id = l_sActual_Node_Id;
-        l_sActual_Node_Id = l_sChild_Node_Id + "_" + m_ADJUSTMENTNODEID;
+        l_sParentNodeId = l_sNodeId;
+        l_sNodeId = l_sParentNodeId + "_" + m_ADJUSTMENTNODEID;
 
-        l_objTreeNodeWeb = new TreeNodeWeb(l_sActual_Node_Id, l_sMessage);
+        l_objTreeNodeWeb = new TreeNodeWeb(l_sNodeId, l_sMessage);
         l_objTreeNodeWeb.MightHaveChildren = true;
         l_objTreeNodeWeb.IconUrl = m_GROUPADJUSTMENTTreeNodeIconURL;
-        l_res += Page.AddCommand(new CmdAddTreeNode(GetDecoratedName(m_BILLTYPETree), l_sChild_Node_Id, l_objTreeNodeWeb));
+        l_res += Page.AddCommand(new CmdAddTreeNode(GetDecoratedName(m_BILLTYPETree), l_sParentNodeId, l_objTreeNodeWeb));
 
         if (l_res.IsSuccess && p_dtAdjustment != null && p_dtAdjustment.Rows.Count > NullDefault.IntDefault)
         {
-          l_res += RenderAccountAdjustmentsNodes(l_sActual_Node_Id, p_dtAdjustment, BillingFamily.Utility, out l_dTotalRefundAmount);
+          l_res += RenderAccountAdjustmentsNodes(l_sNodeId, p_dtAdjustment, BillingFamily.Utility, out l_dTotalRefundAmount);
         }
       }
 
@@ -3877,8 +3873,8 @@ namespace Welririx.Billing
     {
       Result l_res = Result.Success;
 
-      string l_sActual_Node_Id = NullDefault.StringDefault;
-      string l_sChild_Node_Id = NullDefault.StringDefault;
+      string l_sNodeId = NullDefault.StringDefault;
+      string l_sParentNodeId = NullDefault.StringDefault;
       TreeNodeWeb l_objTreeNodeWeb = null;
       string l_sRootNodeId = m_CREDITSNODE;
       double l_dTotalRefundAmount = NullDefault.DoubleDefault;
@@ -3887,19 +3883,19 @@ namespace Welririx.Billing
       if (p_bUtilityNodeExists && p_objBillingFamily.Equals(BillingFamily.Utility))
       {
         // create the Overpayment node on top of Utility Refund Credit Node.
-        l_sChild_Node_Id = l_sRootNodeId + "_";
-        l_sChild_Node_Id += Welririx.Core.Converter.CastToString(BillingFamily.Utility);
+        l_sParentNodeId = l_sRootNodeId + "_";
+        l_sParentNodeId += Welririx.Core.Converter.CastToString(BillingFamily.Utility);
         p_bIsBillingFamilyNodeExists = true;
       }
       else if (!p_bUtilityNodeExists && p_objBillingFamily.Equals(BillingFamily.Utility))
       {
         // Create billing family nodes
-        l_sActual_Node_Id = l_sRootNodeId + "_" + Welririx.Core.Converter.CastToString(BillingFamily.Utility);
-        l_objTreeNodeWeb = new TreeNodeWeb(l_sActual_Node_Id, Welririx.Core.Converter.CastToString(BillingFamily.Utility));
+        l_sNodeId = l_sRootNodeId + "_" + Welririx.Core.Converter.CastToString(BillingFamily.Utility);
+        l_objTreeNodeWeb = new TreeNodeWeb(l_sNodeId, Welririx.Core.Converter.CastToString(BillingFamily.Utility));
         l_objTreeNodeWeb.MightHaveChildren = true;
         l_objTreeNodeWeb.IconUrl = m_BILLINGFAMILYTreeNodeIconURL;
 
-        l_sChild_Node_Id = l_sActual_Node_Id;
+        l_sParentNodeId = l_sNodeId;
 
         l_res += Page.AddCommand(new CmdAddTreeNode(GetDecoratedName(m_BILLTYPETree), l_sRootNodeId, l_objTreeNodeWeb));
 
@@ -3908,22 +3904,22 @@ namespace Welririx.Billing
       else
       {
         // Create billing family nodes
-        l_sActual_Node_Id = l_sRootNodeId + "_";
+        l_sNodeId = l_sRootNodeId + "_";
 
         l_objTreeNodeWeb = new TreeNodeWeb();
 
         if (p_objBillingFamily.Equals(BillingFamily.CDR))
         {
-          l_sActual_Node_Id += Welririx.Core.Converter.CastToString(BillingFamily.CDR);
+          l_sNodeId += Welririx.Core.Converter.CastToString(BillingFamily.CDR);
           l_objTreeNodeWeb.DisplayText = Welririx.Core.Converter.CastToString(BillingFamily.CDR);
           p_bIsBillingFamilyNodeExists = true;
         }
 
-        l_objTreeNodeWeb.NodeId = l_sActual_Node_Id;
+        l_objTreeNodeWeb.NodeId = l_sNodeId;
         l_objTreeNodeWeb.MightHaveChildren = true;
         l_objTreeNodeWeb.IconUrl = m_BILLINGFAMILYTreeNodeIconURL;
 
-        l_sChild_Node_Id = l_sActual_Node_Id;
+        l_sParentNodeId = l_sNodeId;
 
         l_res += Page.AddCommand(new CmdAddTreeNode(GetDecoratedName(m_BILLTYPETree), l_sRootNodeId, l_objTreeNodeWeb));
 
@@ -3938,22 +3934,22 @@ namespace Welririx.Billing
         l_res += LoadMessages(m_OVERPAYMENTS, out l_sOverpaymentMessage);
         if (l_res.IsSuccess)
         {
-          l_sActual_Node_Id = l_sChild_Node_Id + "_" + l_sOverpaymentMessage;
+          l_sNodeId = l_sParentNodeId + "_" + l_sOverpaymentMessage;
 
-          l_objTreeNodeWeb = new TreeNodeWeb(l_sActual_Node_Id, l_sOverpaymentMessage);
+          l_objTreeNodeWeb = new TreeNodeWeb(l_sNodeId, l_sOverpaymentMessage);
           l_objTreeNodeWeb.MightHaveChildren = true;
           l_objTreeNodeWeb.IconUrl = m_OVERPAYMENTSFORUTILITYTreeNodeIconURL;
-          l_res += Page.AddCommand(new CmdAddTreeNode(GetDecoratedName(m_BILLTYPETree), l_sChild_Node_Id, l_objTreeNodeWeb));
+          l_res += Page.AddCommand(new CmdAddTreeNode(GetDecoratedName(m_BILLTYPETree), l_sParentNodeId, l_objTreeNodeWeb));
         }
         if (l_res.IsSuccess && p_dtOverpayment != null && p_dtOverpayment.Rows.Count > NullDefault.IntDefault)
         {
           if (p_objBillingFamily.Equals(BillingFamily.Utility))
           {
-            l_res += RenderOverpaymentsNodes(l_sActual_Node_Id, p_dtOverpayment, BillingFamily.Utility, out l_dTotalRefundAmount);
+            l_res += RenderOverpaymentsNodes(l_sNodeId, p_dtOverpayment, BillingFamily.Utility, out l_dTotalRefundAmount);
           }
           else if (p_objBillingFamily.Equals(BillingFamily.CDR))
           {
-            l_res += RenderOverpaymentsNodes(l_sActual_Node_Id, p_dtOverpayment, BillingFamily.CDR, out l_dTotalRefundAmount);
+            l_res += RenderOverpaymentsNodes(l_sNodeId, p_dtOverpayment, BillingFamily.CDR, out l_dTotalRefundAmount);
           }
         }
       }
@@ -3975,8 +3971,8 @@ namespace Welririx.Billing
     {
       Result l_res = Result.Success;
 
-      string l_sActual_Node_Id = NullDefault.StringDefault;
-      string l_sChild_Node_Id = NullDefault.StringDefault;
+      string l_sNodeId = NullDefault.StringDefault;
+      string l_sParentNodeId = NullDefault.StringDefault;
       TreeNodeWeb l_objTreeNodeWeb = null;
       string l_sRootNodeId = m_CREDITSNODE;
       double l_dTotalRefundAmount = NullDefault.DoubleDefault;
@@ -3985,39 +3981,39 @@ namespace Welririx.Billing
       if (p_bIsBillingFamilyNodeExists)
       {
         // setting root node Id as parent to add the deposits node.
-        l_sChild_Node_Id = l_sRootNodeId + "_";
+        l_sParentNodeId = l_sRootNodeId + "_";
         if (p_objBillingFamily.Equals(BillingFamily.CDR))
         {
-          l_sChild_Node_Id += Welririx.Core.Converter.CastToString(BillingFamily.CDR);
+          l_sParentNodeId += Welririx.Core.Converter.CastToString(BillingFamily.CDR);
         }
         else if (p_objBillingFamily.Equals(BillingFamily.Utility))
         {
-          l_sChild_Node_Id += Welririx.Core.Converter.CastToString(BillingFamily.Utility);
+          l_sParentNodeId += Welririx.Core.Converter.CastToString(BillingFamily.Utility);
         }
       }
       else
       {
         // Create billing family nodes
-        l_sActual_Node_Id = l_sRootNodeId + "_";
+        l_sNodeId = l_sRootNodeId + "_";
 
         l_objTreeNodeWeb = new TreeNodeWeb();
 
         if (p_objBillingFamily.Equals(BillingFamily.CDR))
         {
-          l_sActual_Node_Id += Welririx.Core.Converter.CastToString(BillingFamily.CDR);
+          l_sNodeId += Welririx.Core.Converter.CastToString(BillingFamily.CDR);
           l_objTreeNodeWeb.DisplayText = Welririx.Core.Converter.CastToString(BillingFamily.CDR);
         }
         else if (p_objBillingFamily.Equals(BillingFamily.Utility))
         {
-          l_sActual_Node_Id += Welririx.Core.Converter.CastToString(BillingFamily.Utility);
+          l_sNodeId += Welririx.Core.Converter.CastToString(BillingFamily.Utility);
           l_objTreeNodeWeb.DisplayText = Welririx.Core.Converter.CastToString(BillingFamily.Utility);
         }
 
-        l_objTreeNodeWeb.NodeId = l_sActual_Node_Id;
+        l_objTreeNodeWeb.NodeId = l_sNodeId;
         l_objTreeNodeWeb.MightHaveChildren = true;
         l_objTreeNodeWeb.IconUrl = m_BILLINGFAMILYTreeNodeIconURL;
 
-        l_sChild_Node_Id = l_sActual_Node_Id;
+        l_sParentNodeId = l_sNodeId;
 
         l_res += Page.AddCommand(new CmdAddTreeNode(GetDecoratedName(m_BILLTYPETree), l_sRootNodeId, l_objTreeNodeWeb));
       }
@@ -4033,23 +4029,23 @@ namespace Welririx.Billing
 
         if (l_res.IsSuccess)
         {
-          l_sActual_Node_Id = l_sChild_Node_Id + "_" + l_sDepositsMessage;
+          l_sNodeId = l_sParentNodeId + "_" + l_sDepositsMessage;
 
-          l_objTreeNodeWeb = new TreeNodeWeb(l_sActual_Node_Id, l_sDepositsMessage);
+          l_objTreeNodeWeb = new TreeNodeWeb(l_sNodeId, l_sDepositsMessage);
           l_objTreeNodeWeb.MightHaveChildren = true;
           l_objTreeNodeWeb.IconUrl = m_GROUPDEPOSITSTreeNodeIconURL;
-          l_res += Page.AddCommand(new CmdAddTreeNode(GetDecoratedName(m_BILLTYPETree), l_sChild_Node_Id, l_objTreeNodeWeb));
+          l_res += Page.AddCommand(new CmdAddTreeNode(GetDecoratedName(m_BILLTYPETree), l_sParentNodeId, l_objTreeNodeWeb));
         }
 
         if (l_res.IsSuccess && p_dtDeposits != null && p_dtDeposits.Rows.Count > NullDefault.IntDefault)
         {
           if (p_objBillingFamily.Equals(BillingFamily.CDR))
           {
-            l_res += RenderDepositsNodes(l_sActual_Node_Id, p_dtDeposits, BillingFamily.CDR, out l_dTotalRefundAmount);
+            l_res += RenderDepositsNodes(l_sNodeId, p_dtDeposits, BillingFamily.CDR, out l_dTotalRefundAmount);
           }
           else if (p_objBillingFamily.Equals(BillingFamily.Utility))
           {
-            l_res += RenderDepositsNodes(l_sActual_Node_Id, p_dtDeposits, BillingFamily.Utility, out l_dTotalRefundAmount);
+            l_res += RenderDepositsNodes(l_sNodeId, p_dtDeposits, BillingFamily.Utility, out l_dTotalRefundAmount);
           }
         }
       }
@@ -4384,11 +4380,11 @@ namespace Welririx.Billing
                   IRefundApproval l_objRefundApproval = NewComponent(m_REFUNDAPPROVALMoniker, CurrentUser) as IRefundApproval;
                   if (l_objRefundApproval != null)
                   {
-                    int l_iLinitemSetupKey = NullDefault.IntDefault;
+                    int l_iLineItemSetupKey = NullDefault.IntDefault;
                     bool l_bIsAmountExists = NullDefault.BoolDefault;
                     string l_sApprovalLevel = NullDefault.StringDefault;
 
-                    l_res += l_objRefundApproval.CheckApproval(BillingFamily.Utility, l_dUtilRefundAmountIncludingEscrow, ref l_iLinitemSetupKey,
+                    l_res += l_objRefundApproval.CheckApproval(BillingFamily.Utility, l_dUtilRefundAmountIncludingEscrow, ref l_iLineItemSetupKey,
                                                                ref l_bUtilApproval, ref l_bIsAmountExists, ref l_sApprovalLevel,
                                                                ref p_objRefund);
 
@@ -4396,7 +4392,7 @@ namespace Welririx.Billing
                     {
                       if (l_bIsAmountExists)
                       {
-                        if (l_iLinitemSetupKey > 1)
+                        if (l_iLineItemSetupKey > 1)
                         {
                           if (!l_bUtilApproval)
                           {
@@ -4440,7 +4436,7 @@ namespace Welririx.Billing
 
                     if (l_bProceed)
                     {
-                      p_objRefund.RefundLineItemSetup.LineItemSetupKey = l_iLinitemSetupKey;
+                      p_objRefund.RefundLineItemSetup.LineItemSetupKey = l_iLineItemSetupKey;
                     }
                   }
                 }
@@ -4534,18 +4530,18 @@ namespace Welririx.Billing
     /// To display the approvals required
     /// </summary>
     /// <param name="p_bUtilApprovalflag">util approval flag</param>
-    /// <param name="bCDRApprovalFlag">cdr approval flag</param>
+    /// <param name="p_bCDRApprovalFlag">cdr approval flag</param>
     /// <param name="p_dUtilityRefundAmount">total utility refund amount</param>
     /// <param name="p_dCDRRefundAmount">total cdr refund amount</param>
     /// <returns>Result</returns>
-    private Result SwapApproval(bool p_bUtilApprovalflag, bool bCDRApprovalFlag, decimal p_dUtilityRefundAmount,
+    private Result SwapApproval(bool p_bUtilApprovalflag, bool p_bCDRApprovalFlag, decimal p_dUtilityRefundAmount,
                                 decimal p_dCDRRefundAmount)
     {
       Result l_res = Result.Success;
       string l_sMessage = NullDefault.StringDefault;
       l_res += LoadMessages(m_APPROVAL, out l_sMessage);
 
-      if (p_bUtilApprovalflag && bCDRApprovalFlag != false)
+      if (p_bUtilApprovalflag && p_bCDRApprovalFlag != false)
       {
         l_res += OpenModalWindow(PagePath + m_REFUNDCREDITSAPPROVAL, 520, 260, l_sMessage);
       }
@@ -4557,7 +4553,7 @@ namespace Welririx.Billing
       // Saving the approval status to State values.
       SaveStateValue(m_SVAPPROVALPAGE, true);
       SaveStateValue(m_SVUTILAPPROVALFLAG, p_bUtilApprovalflag);
-      SaveStateValue(m_SVCDRAPPROVALFLAG, bCDRApprovalFlag);
+      SaveStateValue(m_SVCDRAPPROVALFLAG, p_bCDRApprovalFlag);
       SaveStateValue(m_SVUTILITYREFUNDAMOUNT, p_dUtilityRefundAmount);
       SaveStateValue(m_SVCDRREFUNDAMOUNT, p_dCDRRefundAmount);
       SaveStateValue(m_SVTOTALREFUNDAMOUNT, p_dUtilityRefundAmount + p_dCDRRefundAmount);
