@@ -75,6 +75,18 @@ namespace Welririx.Billing.Tests
     }
 
     [Fact]
+    public void SubmitPutsTheCommentsOnTheCdrRefundWhenOnlyItWaits()
+    {
+      Table("Overpayments").Select("PayKey = 8")[0]["AvailableAmount"] = -150m;
+      ToDetailsPage(1, "Smith", Overpayment75, "CreditNode_CDR_Overpayments_8_1_1_1_150");
+      Ok(Host.Click("btnDone"));
+      Ok(Host.SetValue("hcRefundApprovalComments", "Please approve"));
+      Ok(Host.Click("btnSubmit"));
+
+      Assert.Equal("Please approve", Rows("RefundApprovals").Single()["SubmissionComments"]);
+    }
+
+    [Fact]
     public void AdvancedRefundSystemChangesTheUtilityApprovalWording()
     {
       Table("FeatureSwitches").Select("Name = 'RefundAdvSystem'")[0]["Activated"] = true;

@@ -119,6 +119,22 @@ namespace Welririx.Billing.Tests
     }
 
     [Fact]
+    public void UtilityAdjustmentsShowAloneWhenACdrAdjustmentIsListedFirst()
+    {
+      Table("CreditAdjustments").Select("AdjustmentKey = 3")[0]["BillingFamily"] = (int)BillingFamily.CDR;
+      DataRow l_drAdjustment = Table("CreditAdjustments").NewRow();
+      l_drAdjustment["AdjustmentKey"] = 9;
+      l_drAdjustment["AccountKey"] = 4;
+      l_drAdjustment["BillingFamily"] = (int)BillingFamily.Utility;
+      l_drAdjustment["AvailableAmount"] = -5m;
+      Table("CreditAdjustments").Rows.Add(l_drAdjustment);
+      OpenWizard(3);
+      Ok(Host.Click("btnNext"));
+
+      Assert.Equal(new[] { "CreditNode_Utility_AccountAdjustments_9_5" }, Children("CreditNode_Utility_AccountAdjustments"));
+    }
+
+    [Fact]
     public void AccountWithNoCreditLeftShowsCreditsAloneWithNextDisabledAndLosesItsFlag()
     {
       ListPage = 2;

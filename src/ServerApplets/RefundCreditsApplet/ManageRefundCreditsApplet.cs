@@ -1419,7 +1419,6 @@ namespace Welririx.Billing
               l_objRefundApproval.SubmissionComments.Text = l_sApprovalComments;
               break;
             }
-            break;
           }
         }
         else
@@ -1918,10 +1917,11 @@ namespace Welririx.Billing
       bool l_bIsAvailable = NullDefault.BoolDefault;
       if (p_dtAdjustment != null && p_dtAdjustment.Rows.Count > 0)
       {
-        if (Welririx.Core.Converter.CastToInt(p_dtAdjustment.Rows[0][m_BILLINGFAMILY]) == (int)BillingFamily.Utility)
+        string l_sUtilityFilterExpression = " BillingFamily = " + Converter.CastToString(Converter.CastToInt(BillingFamily.Utility));
+        if (p_dtAdjustment.Select(l_sUtilityFilterExpression).Length > 0)
         {
           double l_dAvailableAmount = NullDefault.DoubleDefault;
-          object l_oAmount = p_dtAdjustment.Compute("Sum( AvailableAmount )", "");
+          object l_oAmount = p_dtAdjustment.Compute("Sum( AvailableAmount )", l_sUtilityFilterExpression);
           if (l_oAmount != null)
           {
             l_dAvailableAmount = Welririx.Core.Converter.CastToDouble(l_oAmount);
@@ -2922,6 +2922,7 @@ namespace Welririx.Billing
       ArrayList l_arrSelectedNodeIDs;
       string l_sAdjSeqNo = NullDefault.StringDefault;
       DataView l_dv = p_dtAccountAdjustment.DefaultView;
+      l_dv.RowFilter = "BillingFamily = " + Converter.CastToString((int)p_objBillingFamily);
       bool l_bDistinct = true;
 
       DataTable l_dtDistAccountAdjustmentIDs = l_dv.ToTable(l_bDistinct, m_ADJUSTMENTKEY);
