@@ -58,26 +58,34 @@ namespace Welririx.Billing.Example
         string l_sRest = l_sWords.Length > 1 ? l_sWords[1].Trim() : "";
         string[] l_sParts = l_sRest.Split(new[] { ' ' }, 2);
         Result l_res = Result.Success;
-        switch (l_sWords[0].ToLowerInvariant())
+        try
         {
-          case "quit": return 0;
-          case "help": Console.WriteLine(m_HELP); continue;
-          case "show": break;
-          case "todo": l_res = l_objHost.OpenToDoList(l_sRest); break;
-          case "task": l_res = l_objHost.OpenTask(l_sParts[0], l_sParts.Length > 1 ? int.Parse(l_sParts[1]) : 0); break;
-          case "select": l_res = l_objHost.SelectRows(l_sRest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray()); break;
-          case "page": l_res = l_objHost.GoToPage(int.Parse(l_sRest)); break;
-          case "refresh": l_res = l_objHost.Refresh(); break;
-          case "action": l_res = l_objHost.RunAction(l_sRest); break;
-          case "set": l_res = l_objHost.SetValue(l_sParts[0], l_sParts.Length > 1 ? l_sParts[1] : ""); break;
-          case "check": l_res = l_objHost.Check(l_sRest, true); break;
-          case "uncheck": l_res = l_objHost.Check(l_sRest, false); break;
-          case "click": l_res = l_objHost.Click(l_sRest); break;
-          case "rule": l_res = l_objHost.Rule(l_sRest); break;
-          case "answer": l_res = l_objHost.Answer(l_sRest); break;
-          case "choose": l_res = l_objHost.Choose(int.Parse(l_sRest)); break;
-          case "save": l_res = l_objHost.SaveTask(); break;
-          default: Console.WriteLine("unknown command; type help"); continue;
+          switch (l_sWords[0].ToLowerInvariant())
+          {
+            case "quit": return 0;
+            case "help": Console.WriteLine(m_HELP); continue;
+            case "show": break;
+            case "todo": l_res = l_objHost.OpenToDoList(l_sRest); break;
+            case "task": l_res = l_objHost.OpenTask(l_sParts[0], l_sParts.Length > 1 ? int.Parse(l_sParts[1]) : 0); break;
+            case "select": l_res = l_objHost.SelectRows(l_sRest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray()); break;
+            case "page": l_res = l_objHost.GoToPage(int.Parse(l_sRest)); break;
+            case "refresh": l_res = l_objHost.Refresh(); break;
+            case "action": l_res = l_objHost.RunAction(l_sRest); break;
+            case "set": l_res = l_objHost.SetValue(l_sParts[0], l_sParts.Length > 1 ? l_sParts[1] : ""); break;
+            case "check": l_res = l_objHost.Check(l_sRest, true); break;
+            case "uncheck": l_res = l_objHost.Check(l_sRest, false); break;
+            case "click": l_res = l_objHost.Click(l_sRest); break;
+            case "rule": l_res = l_objHost.Rule(l_sRest); break;
+            case "answer": l_res = l_objHost.Answer(l_sRest); break;
+            case "choose": l_res = l_objHost.Choose(int.Parse(l_sRest)); break;
+            case "save": l_res = l_objHost.SaveTask(); break;
+            default: Console.WriteLine("unknown command; type help"); continue;
+          }
+        }
+        catch (Exception l_oException) when (l_oException is FormatException || l_oException is OverflowException)
+        {
+          Console.WriteLine("  " + l_sWords[0] + " takes whole numbers; type help");
+          continue;
         }
         for (; l_iSeen < l_objHost.Events.Count; l_iSeen++)
         {
